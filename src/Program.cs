@@ -13,8 +13,8 @@ namespace AppUpdater
             {
                 Application.EnableVisualStyles();
                 Application.SetCompatibleTextRenderingDefault(false);
-                Updater.FormNew MainForm = new Updater.FormNew(args[0].Replace("&", " "), args[1], args[2], args.Length > 3 ? args[3] : "", args.Length > 4 ? args[4] : "");
-                if (Updater.FormNew.ServerVersionIsHigher(MainForm.GetLatestVersionOnServer(), MainForm.GetLatestLocalVersion()))
+                Form1 MainForm = new Form1();
+                if (Form1.ServerVersionIsHigher(MainForm.GetLatestVersionOnServer(), MainForm.GetLatestLocalVersion()))
                 {
                     string s12;
                     if (!string.IsNullOrEmpty(MainForm.WebVersionInfo.TimeStamp))
@@ -33,7 +33,7 @@ namespace AppUpdater
                         string s13 = MainForm.WebVersionInfo.Announcement.Replace("+", "\r\n•");
                         s12 = s12 + s13;
                     }                       
-                       MainForm.SetUserString(MainForm.LocalVer, MainForm.WebVersionInfo.Version);
+                       MainForm.SetUserString(s12);
                        Application.Run(MainForm);                    
                 }
                 
