@@ -34,6 +34,7 @@ namespace AppUpdater
         public String VerOnServer = "0.0.0.0";
         public String LocalVer = "0.0.0.0";
         bool DownloadCompleted = false;
+        bool DownloadFailed = false;
         string UpdateError = "";
         bool DownloadCanceled = false;
         bool UpdatePending = false;
@@ -141,8 +142,9 @@ namespace AppUpdater
                 Uri myUri = new Uri(UpdateServer + "/AppUpdates/" + ApplicationName + ".zip");
 
                 client.DownloadProgressChanged += new DownloadProgressChangedEventHandler(client_DownloadProgressChanged);
+                client.DownloadFileCompleted += new System.ComponentModel.AsyncCompletedEventHandler(client_DownloadFileCompleted);
                 client.DownloadFileAsync(myUri, Application.StartupPath + "\\" + ApplicationName + ".zip");
-                while (!DownloadCompleted)
+                while (!DownloadCompleted && !DownloadFailed)
                 {
                     if (DownloadCanceled)
                     {
@@ -183,6 +185,9 @@ namespace AppUpdater
                 String filesBackupPath = BackupPath + "\\" + DateTime.Now.ToString("MMMddyyyy_hhmm");
                 Directory.CreateDirectory(BackupPath);
                 Directory.CreateDirectory(filesBackupPath);
+                foreach (string file in Directory.GetFiles(Application.StartupPath))
+                    if (Path.GetFileName(file) != ApplicationName + ".zip")
+                        File.Copy(file, filesBackupPath + "\\" + Path.GetFileName(file), true);
 
                 UnzipFile(Application.StartupPath + "\\" + ApplicationName + ".zip", Application.StartupPath);                
             }
@@ -442,7 +447,10 @@ namespace AppUpdater
         void client_DownloadProgressChanged(object sender, DownloadProgressChangedEventArgs e)
         {
             if (DownloadCanceled)
+            {
+                client.CancelAsync();
                 return;
+            }
 
             UpdateProgressBar(e.ProgressPercentage);
             if (e.ProgressPercentage == 100)
@@ -455,6 +463,20 @@ namespace AppUpdater
                 client.CancelAsync();
             }
 
+        }
+
+        void client_DownloadFileCompleted(object sender, System.ComponentModel.AsyncCompletedEventArgs e)
+        {
+            if (DownloadCanceled)
+                return;
+
+            if (e.Error != null)
+            {
+                UpdateError = e.Error.Message;
+                DownloadFailed = true;
+            }
+            else
+                DownloadCompleted = true;
         }
 
 

@@ -172,25 +172,29 @@ namespace AppUpdater.Tests
             Assert.Single(Directory.GetDirectories(backup));
         }
 
-        [Fact]
-        public void Update_FailsOnAnArchiveEntryOutsideTheFolder()
+        [Theory]
+        [InlineData("../" + App + ".exe", "Archive entry is outside the target folder")]
+        [InlineData(null, "The remote server returned an error: (404)")] // no zip on the server
+        public void Update_FailsOnAnArchiveEntryOutsideTheFolderOrAFailedDownload(string zipEntry, string expectedError)
         {
-            server.Publish("2.0.0.0", "../" + App + ".exe");
+            server.Publish("2.0.0.0", zipEntry);
             InstallApplication();
             string outside = Path.GetFullPath(Path.Combine(StartupPath, "..", App + ".exe"));
             File.Delete(outside);
             bool updated = true;
             string error = null;
+            Form1 form = null;
+            int ticks = 0;
             OnUiThread(() =>
             {
-                var form = new Form1();
+                form = new Form1();
                 form.Show();
                 updated = (bool)Private(form, "DoUpdate");
                 error = (string)Private(form, "UpdateError");
                 form.Close();
-            });
+            }, forms => { if (++ticks == 150) Click(form, "button2"); }); // a download that never ends is canceled
             Assert.False(updated);
-            Assert.StartsWith("Archive entry is outside the target folder", error);
+            Assert.StartsWith(expectedError, error);
             Assert.False(File.Exists(outside));
         }
 
@@ -208,12 +212,12 @@ namespace AppUpdater.Tests
         }
 
         [Fact]
-        public void Cancel_DuringADownloadThatNeverCompletesFailsTheUpdateWithUserCanceled()
+        public void Cancel_DuringTheDownloadFailsTheUpdateWithUserCanceled()
         {
-            server.Publish("2.0.0.0"); // no zip on the server: the download never completes
+            server.Publish("2.0.0.0", App + ".exe");
             InstallApplication();
             Form1 form = null;
-            int step = 0;
+            bool clicked = false;
             bool errorShown = false;
             OnUiThread(() =>
             {
@@ -221,15 +225,12 @@ namespace AppUpdater.Tests
                 Application.Run(form);
             }, forms =>
             {
-                if (step == 0 && form.Visible)
+                if (!clicked && form.Visible)
                 {
-                    step = 1;
-                    form.BeginInvoke((Action)(() => Click(form, "button1"))); // off the tick: the next ticks come while the update runs
-                }
-                else if (step == 1)
-                {
-                    step = 2;
-                    Click(form, "button2");
+                    clicked = true;
+                    // off the tick, Update runs; the update's first wait for the download takes the Cancel click
+                    form.BeginInvoke((Action)(() => Click(form, "button1")));
+                    form.BeginInvoke((Action)(() => Click(form, "button2")));
                 }
                 else if (Answer(forms, "Update error", DialogResult.OK))
                     errorShown = true;
