@@ -85,6 +85,14 @@ namespace AppUpdater.Tests
             error?.Throw();
         }
 
+        // Form1 made on the UI thread: Mono's WinForms posts WebClient's events to the thread of the first control made
+        static Form1 NewForm1()
+        {
+            Form1 form = null;
+            OnUiThread(() => form = new Form1());
+            return form;
+        }
+
         // answers the message box with this caption, when it is open
         static bool Answer(Form[] forms, string caption, DialogResult result)
         {
@@ -280,13 +288,13 @@ namespace AppUpdater.Tests
         {
             server.Publish("2.0.1.0");
             InstallApplication();
-            var form = new Form1();
+            var form = NewForm1();
             Assert.Equal(2010, form.GetVersionOnServer());
             Assert.Equal(1000, form.GetLocalVersion());
 
             server.Publish(null);
             File.Delete(AppExe);
-            var none = new Form1();
+            var none = NewForm1();
             Assert.Equal(-1, none.GetVersionOnServer());
             Assert.Equal(-1, none.GetLocalVersion());
         }
@@ -310,7 +318,7 @@ namespace AppUpdater.Tests
         public void VersionValue_OneToFourFieldsFillWebVersionInfo(string value, int fileSize, string timeStamp, string announcement)
         {
             server.Publish(value);
-            var form = new Form1();
+            var form = NewForm1();
             Assert.Equal("2.0.0.0", form.GetLatestVersionOnServer());
             Assert.Equal(fileSize, form.WebVersionInfo.FileSize);
             Assert.Equal(timeStamp, form.WebVersionInfo.TimeStamp);
