@@ -85,7 +85,7 @@ namespace AppUpdater
         }
 
 
-        public static string f_GetDatabaseServerFromConfig()
+        public static string GetUpdateServer()
         {
             UpdateServer = "http://www.updates-host.example/LinkedinLeadsElite/";
             String hhyd = UpdateServer;
@@ -209,7 +209,7 @@ namespace AppUpdater
             try
             {
                 WebClient client = new WebClient();
-                f_GetDatabaseServerFromConfig();
+                GetUpdateServer();
                 VerOnServer = client.DownloadString(UpdateServer + "AppUpdates/AppVersions.xml");
                 System.IO.StringReader strReader = new StringReader(VerOnServer);
 
@@ -283,7 +283,7 @@ namespace AppUpdater
             try
             {
                 WebClient client = new WebClient();
-                f_GetDatabaseServerFromConfig();
+                GetUpdateServer();
                 VerOnServer = client.DownloadString(UpdateServer + "AppUpdates/AppVersions.xml");
                 System.IO.StringReader strReader = new StringReader(VerOnServer);
 
