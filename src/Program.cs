@@ -16,24 +16,24 @@ namespace AppUpdater
                 Form1 MainForm = new Form1();
                 if (Form1.ServerVersionIsHigher(MainForm.GetLatestVersionOnServer(), MainForm.GetLatestLocalVersion()))
                 {
-                    string s12;
+                    string userString;
                     if (!string.IsNullOrEmpty(MainForm.WebVersionInfo.TimeStamp))
                     {
-                        s12 = "There is a new version of your software available. You have " +
+                        userString = "There is a new version of your software available. You have " +
                             MainForm.LocalVer + ", on server found " + MainForm.WebVersionInfo.Version + " (Release date: "
                             + MainForm.WebVersionInfo.TimeStamp + "). Please Update Your Software";
                     }
                     else
                     {
-                        s12 = "There is a new version of your software available. You have " +
+                        userString = "There is a new version of your software available. You have " +
                         MainForm.LocalVer + ", on server found " + MainForm.WebVersionInfo.Version + ". Please Update Your Software";
                     }
                     if (!string.IsNullOrEmpty(MainForm.WebVersionInfo.Announcement))
                     {
                         string s13 = MainForm.WebVersionInfo.Announcement.Replace("+", "\r\n•");
-                        s12 = s12 + s13;
+                        userString = userString + s13;
                     }                       
-                       MainForm.SetUserString(s12);
+                       MainForm.SetUserString(userString);
                        Application.Run(MainForm);                    
                 }
                 
