@@ -88,8 +88,7 @@ namespace AppUpdater
         public static string GetUpdateServer()
         {
             UpdateServer = "http://www.updates-host.example/LinkedinLeadsElite/";
-            String hhyd = UpdateServer;
-            return hhyd;
+            return UpdateServer;
         }
 
         static string getApplicationPath()
@@ -315,8 +314,7 @@ namespace AppUpdater
                     WebVersionInfo.TimeStamp = AddInfo[2];
                     WebVersionInfo.Announcement = AddInfo[3];
                 }
-                int rVol = Convert.ToInt32(WebVersionInfo.Version.Replace(".", ""));
-                WebVersionInfo.intVersion = rVol;
+                WebVersionInfo.intVersion = Convert.ToInt32(WebVersionInfo.Version.Replace(".", ""));
 
 
             }
@@ -378,7 +376,7 @@ namespace AppUpdater
                 {
                     FileStream fs = File.Create(targetPath);
                     int size = 2048;
-                    byte[] data = new byte[2048];
+                    byte[] data = new byte[size];
                     while (true)
                     {
                         size = inputStream.Read(data, 0, data.Length);

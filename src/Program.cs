@@ -30,8 +30,7 @@ namespace AppUpdater
                     }
                     if (!string.IsNullOrEmpty(MainForm.WebVersionInfo.Announcement))
                     {
-                        string s13 = MainForm.WebVersionInfo.Announcement.Replace("+", "\r\n•");
-                        userString = userString + s13;
+                        userString = userString + MainForm.WebVersionInfo.Announcement.Replace("+", "\r\n•");
                     }                       
                        MainForm.SetUserString(userString);
                        Application.Run(MainForm);                    
